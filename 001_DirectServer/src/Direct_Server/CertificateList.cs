@@ -1,0 +1,8 @@
+namespace WCF
+{
+    public class CertificateList
+    {
+        public CertificateList()
+        { }
+    }
+}

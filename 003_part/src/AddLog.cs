@@ -1,0 +1,37 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace updater
+{
+    class AddLog
+    {
+
+        public static string GetLogPath()
+        {
+            string day = DateTime.Now.Day.ToString();
+            string month = DateTime.Now.Month.ToString();
+            string path_dir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "logs");
+            string logPath = Path.Combine(path_dir, "log-" + month + "-" + day + ".log");
+            return logPath;
+        }
+
+        public static async Task InsertAsync(string mesedg, [System.Runtime.CompilerServices.CallerMemberName] string memberName = "")
+        {
+            try
+            {
+                string currentDate = (System.DateTime.Now).ToString();
+                string name = Process.GetCurrentProcess().ProcessName;
+                mesedg = currentDate + ": " + name + "->" + memberName + " " + mesedg + " \n\r";
+                string path_dir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "logs");
+                if (!Directory.Exists(path_dir))
+                    Directory.CreateDirectory(path_dir);
+                await Task.Run(() => File.AppendAllText(GetLogPath(), mesedg, Encoding.UTF8));
+            }
+            catch { }
+        }
+    }
+}
