@@ -30,6 +30,7 @@ namespace WCF
         public static async Task<bool> Testconnect(string adress)
         {
             bool result = false;
+            Wcf.adress = adress;
             await AddLog.InsertAsync($"Connect:{adress}", "Testconnect");
             Dictionary<string, Test_Connect> result_servers = new Dictionary<string, Test_Connect>();
             ResponseAnswer resAnswer = await Wcf.Test_Connect();
