@@ -44,18 +44,22 @@ namespace GarvaTixStandIn
             await Task.Delay(Timeout.Infinite);
         }
 
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         /// <summary>
         /// Starts listening (port 0: a free one) and answers requests one at a time; returns the base URL
         /// </summary>
         public string Start(int port)
         {
             if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
+                port = FreePort();
             string url = $"http://127.0.0.1:{port}/";
             listener.Prefixes.Add(url);
             listener.Start();

@@ -43,14 +43,7 @@ namespace GarvaTix.Tests
         /// <summary>
         /// A free port that nothing listens on
         /// </summary>
-        protected static string DeadUrl()
-        {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return $"http://127.0.0.1:{port}";
-        }
+        protected static string DeadUrl() => $"http://127.0.0.1:{GarvaTixServer.FreePort()}";
 
         /// <summary>
         /// Signs in as a freshly started program does: nothing closed, nothing ended
