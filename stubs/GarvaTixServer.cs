@@ -150,7 +150,7 @@ namespace GarvaTixStandIn
                     sid = Guid.NewGuid().ToString("N");
                     Sessions[sid] = s;
                     ctx.Response.SetCookie(new Cookie("GTSESSID", sid, "/"));
-                    return Json(new { AESMessage = E("AES OK"), recommendedServer = "" });
+                    return Json(new { AESMessage = E("AES OK"), recommendedServer = (string)Data["recommendedServer"] ?? "" });
             }
             if (s == null)
                 return Json(new { status = false, error = "No SESSION key" });

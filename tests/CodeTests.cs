@@ -34,6 +34,14 @@ namespace GarvaTix.Tests
             await Take(12);
             Assert.Equal("error_imap", await CommandWCF.GetMail(false));
             Assert.Equal(3, Server.Calls.Count(c => c == "GetMail"));
+
+            // a code that comes clears the count: a later imap error is retried again
+            var account = Server.Data["accounts"][1];
+            account["code"] = "M4X1";
+            Assert.Equal("M4X1", await CommandWCF.GetMail(false));
+            account["code"] = "";
+            Assert.Equal("error_imap", await CommandWCF.GetMail(false));
+            Assert.Equal(7, Server.Calls.Count(c => c == "GetMail"));
         }
 
         [Fact]

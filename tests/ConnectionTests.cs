@@ -17,6 +17,11 @@ namespace GarvaTix.Tests
             Assert.Contains("alltime", await CommandWCF.Testconnect_data(Url));
             Assert.False(await CommandWCF.Testconnect(DeadUrl()));
 
+            // a server that takes the connection and never answers: false once the client's timeout runs out
+            using var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            Assert.False(await CommandWCF.Testconnect($"http://{silent.LocalEndpoint}"));
+
             Adress.adressList = new[] { DeadUrl(), Url };
             try { Assert.Equal(1, await CommandWCF.GetBestServer()); }
             finally { Adress.adressList = new[] { Url }; }
@@ -66,6 +71,20 @@ namespace GarvaTix.Tests
 
             Assert.False((await SignIn(url: DeadUrl())).status);
             Assert.Single(Server.Calls, "Key_exchange");
+
+            // the recommended server is tried once; with exit false nothing ends
+            string recommended = DeadUrl().Replace("http://", "");
+            Server.Data["recommendedServer"] = recommended;
+            try
+            {
+                var signIn = SignIn(exit: false);
+                Assert.Same(signIn, await Task.WhenAny(signIn, Task.Delay(10000)));
+                Assert.False((await signIn).status);
+                Assert.False(Exit.exit_now);
+                Assert.Equal($"https://{recommended}", Wcf.adress);
+                Assert.Equal(2, Server.Calls.Count(c => c == "Key_exchange"));
+            }
+            finally { Server.Data.Remove("recommendedServer"); }
         }
 
         [Fact]

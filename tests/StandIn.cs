@@ -48,7 +48,7 @@ namespace GarvaTix.Tests
         /// <summary>
         /// Signs in as a freshly started program does: nothing closed, nothing ended
         /// </summary>
-        protected async Task<AuthRentalWCF> SignIn(string password = "alice-pass", string url = null)
+        protected async Task<AuthRentalWCF> SignIn(string password = "alice-pass", string url = null, bool exit = true)
         {
             Exit.exit_now = false;
             Exit.garvatix_ClossConnect = false;
@@ -60,7 +60,7 @@ namespace GarvaTix.Tests
             ConnectSettings.commandLine = new CommandLine { idgame = "730" };
             ConnectSettings.gameLaunch = new GameLaunch();
             ConnectSettings.user = new User { LoginUser = "alice", PasswodUser = password, Mac = "00:1A:2B:3C:4D:5E", Sn_proc = "BFEBFBFF000906EA" };
-            return await CommandWCF.Key_Exchange();
+            return await CommandWCF.Key_Exchange(exit);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace RgAuthWcf
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
 
         /// <summary>
-        /// null, когда сервер недоступен
+        /// null, когда сервер недоступен или не ответил до тайм-аута клиента
         /// </summary>
         static async Task<ResponseAnswer> Post(object fields, [CallerMemberName] string path = "")
         {
@@ -27,7 +27,7 @@ namespace RgAuthWcf
                 using var response = await client.PostAsync($"{adress.TrimEnd('/')}/{path}", new FormUrlEncodedContent(form));
                 return new ResponseAnswer { code = response.StatusCode, result = await response.Content.ReadAsStringAsync() };
             }
-            catch (HttpRequestException)
+            catch (Exception e) when (e is HttpRequestException or TaskCanceledException)
             {
                 return null;
             }

@@ -98,7 +98,9 @@ namespace WCF
         public static async Task<AuthRentalWCF> Key_Exchange(bool exit = true)
         {
             AuthRentalWCF authRentalWCF = new AuthRentalWCF() { status = false };
-            Wcf.adress = ConnectSettings.adressList[ConnectSettings.adress_nomber];
+            //Рекомендованный сервер остаётся адресом этой попытки
+            if (!isRecomend) Wcf.adress = ConnectSettings.adressList[ConnectSettings.adress_nomber];
+            isRecomend = false;
             try
             {
                 if (await Testconnect(Wcf.adress))
@@ -129,7 +131,8 @@ namespace WCF
                             {
                                 await AddLog.InsertAsync($"Reconnect recommendedServer:{Wcf.adress}->https://{keyExchange.recommendedServer}", "Key_Exchange");
                                 Wcf.adress = $"https://{keyExchange.recommendedServer}";
-                                return await Key_Exchange();
+                                isRecomend = true;
+                                return await Key_Exchange(exit);
                             }
                         }
                         else
@@ -844,6 +847,7 @@ namespace WCF
                             }
 
                         }
+                        else imap_error = 0;
                         return data_par.mails;
                     }
                     else
