@@ -401,15 +401,15 @@ namespace ClassLibraryUC3
             long result = 0;
             MyVersion ver_local = await MyVersion.ConvertVer(ver);
             MyVersion ver_server = await MyVersion.ConvertVer(ver2);
-            int arr = 0;
+            int count = 0;
             if (ver_local.version.Count() >= ver_server.version.Count())
             {
-                arr = ver_local.version.Count();
+                count = ver_local.version.Count();
             } else
             {
-                arr = ver_server.version.Count();
+                count = ver_server.version.Count();
             }
-            for (int i = 0; i < arr; i++)
+            for (int i = 0; i < count; i++)
             {
                 long local_version = 0;
                 long server_version = 0;
@@ -431,9 +431,9 @@ namespace ClassLibraryUC3
             result.version = new List<long>();
             foreach (string num in ver.Split('.'))
             {
-                if(long.TryParse(num, out long result1))
+                if(long.TryParse(num, out long number))
                 {
-                    result.version.Add(result1);
+                    result.version.Add(number);
                 }else
                 {
                     result.version.Add(0);
@@ -448,30 +448,30 @@ namespace ClassLibraryUC3
             var match_ver = System.Text.RegularExpressions.Regex.Matches(ver_str,
               @"[0-9]|[.]").Cast<System.Text.RegularExpressions.Match>()
               .Select(m => m.Value).ToArray();
-            bool first_zero = false;
-            bool last_zero = false;
+            bool digit_found = false;
+            bool dot_pending = false;
             List<char> charlist_ver = new List<char>();
-            foreach (string tt in match_ver)
+            foreach (string match in match_ver)
             {
-                char xd = char.Parse(tt);
-                if (!first_zero)
+                char symbol = char.Parse(match);
+                if (!digit_found)
                 {
-                    if (Char.IsDigit(xd))
+                    if (Char.IsDigit(symbol))
                     {
-                        charlist_ver.Add(xd); first_zero = true;
+                        charlist_ver.Add(symbol); digit_found = true;
                     }
                 }
-                else if (xd == '.')
+                else if (symbol == '.')
                 {
-                    last_zero = true;
+                    dot_pending = true;
                 }
                 else
                 {
-                    if (last_zero)
+                    if (dot_pending)
                     {
-                        charlist_ver.Add('.'); last_zero = false;
+                        charlist_ver.Add('.'); dot_pending = false;
                     }
-                    charlist_ver.Add(xd);
+                    charlist_ver.Add(symbol);
                 }
             }
 

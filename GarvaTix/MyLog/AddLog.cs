@@ -19,17 +19,17 @@ namespace MyLog
             return logPath;
         }
 
-        public static async Task InsertAsync(string mesedg, [System.Runtime.CompilerServices.CallerMemberName] string memberName = "")
+        public static async Task InsertAsync(string message, [System.Runtime.CompilerServices.CallerMemberName] string memberName = "")
         {
             try
             {
                 string currentDate = (System.DateTime.Now).ToString();
                 string name = Process.GetCurrentProcess().ProcessName;
-                mesedg = currentDate + ": " + name + "->" + memberName + " " + mesedg + " \n\r";
+                message = currentDate + ": " + name + "->" + memberName + " " + message + " \n\r";
                 string path_dir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "logs");
                 if (!Directory.Exists(path_dir))
                     Directory.CreateDirectory(path_dir);
-                await Task.Run(() => File.AppendAllText(GetLogPath(), mesedg, Encoding.UTF8));
+                await Task.Run(() => File.AppendAllText(GetLogPath(), message, Encoding.UTF8));
             }
             catch { }
         }

@@ -16,7 +16,7 @@ namespace WCF
     public class CommandWCF
     {
         public static AEStoPHPCryptography aes = new AEStoPHPCryptography();
-        static bool generateKeys = false;
+        static bool keysGenerated = false;
         public static string cert_strng = "";
         static bool isRecomend = false;
         static bool run_close = false;
@@ -57,8 +57,8 @@ namespace WCF
             ResponseAnswer serversCS = await Wcf.GetListServers();
             if (serversCS.code == HttpStatusCode.OK)
             {
-                string[] newText = System.Text.RegularExpressions.Regex.Split(serversCS.result, @"<br>");
-                if (newText.Length != 0) ip_list = await AddIpList(newText);
+                string[] lines = System.Text.RegularExpressions.Regex.Split(serversCS.result, @"<br>");
+                if (lines.Length != 0) ip_list = await AddIpList(lines);
             }
             else
                 await AddLog.InsertAsync(serversCS.result, "GetListServers");
@@ -110,10 +110,10 @@ namespace WCF
                     RSAtoPHPCryptography rsa = new RSAtoPHPCryptography();
                     rsa.LoadCertificateFromString(cert_strng);
 
-                    if (!generateKeys)
+                    if (!keysGenerated)
                     {
                         await aes.GenerateRandomKeys();
-                        generateKeys = true;
+                        keysGenerated = true;
                     }
 
                     string key = Utility.ToUrlSafeBase64(rsa.Encrypt(aes.EncryptionKey));
@@ -302,11 +302,11 @@ namespace WCF
         {
             var result = await Task.Factory.StartNew(async () =>
             {
-                string text = await aes.Encrypt(mac);
-                string sEn_proc = await aes.Encrypt(proc);
-                string root_name2 = await aes.Encrypt(name_comp);
-                string la_id = await aes.Encrypt(ConnectSettings.user.Id);
-                return await Wcf.AddMacId(text, sEn_proc, root_name2, la_id);
+                string mac_encrypt = await aes.Encrypt(mac);
+                string proc_encrypt = await aes.Encrypt(proc);
+                string name_comp_encrypt = await aes.Encrypt(name_comp);
+                string id_encrypt = await aes.Encrypt(ConnectSettings.user.Id);
+                return await Wcf.AddMacId(mac_encrypt, proc_encrypt, name_comp_encrypt, id_encrypt);
             }).Unwrap().ConfigureAwait(false);
             var mac_result = JsonConvert.DeserializeObject<ResultWcf>(result.result);
             return mac_result;
@@ -316,11 +316,11 @@ namespace WCF
         {
             var result = await Task.Factory.StartNew(async () =>
             {
-                string text = await aes.Encrypt(ConnectSettings.user.Mac);
-                string sEn_proc = await aes.Encrypt(ConnectSettings.user.Sn_proc);
-                string root_name2 = await aes.Encrypt(name_comp);
-                string la_id = await aes.Encrypt(ConnectSettings.user.Id);
-                return await Wcf.AddMacId(text, sEn_proc, root_name2, la_id);
+                string mac_encrypt = await aes.Encrypt(ConnectSettings.user.Mac);
+                string proc_encrypt = await aes.Encrypt(ConnectSettings.user.Sn_proc);
+                string name_comp_encrypt = await aes.Encrypt(name_comp);
+                string id_encrypt = await aes.Encrypt(ConnectSettings.user.Id);
+                return await Wcf.AddMacId(mac_encrypt, proc_encrypt, name_comp_encrypt, id_encrypt);
             }).Unwrap().ConfigureAwait(false);
             var mac_result = JsonConvert.DeserializeObject<ResultWcf>(result.result);
             return mac_result;
@@ -338,8 +338,8 @@ namespace WCF
         {
             claim = $"{ConnectSettings.accaunt.steamlogin} {ConnectSettings.commandLine.idgame}{Environment.NewLine}{claim}";
             var result = await Task.Factory.StartNew(async () => await Wcf.AddСlaim(await aes.Encrypt(claim), await aes.Encrypt(ConnectSettings.user.Id), status, repetitions)).Unwrap().ConfigureAwait(false);
-            var mac_result = JsonConvert.DeserializeObject<ResultWcf>(result.result);
-            return mac_result;
+            var claim_result = JsonConvert.DeserializeObject<ResultWcf>(result.result);
+            return claim_result;
         }
 
         public static async Task<Account> GetOverplus(string idgame)
@@ -1130,17 +1130,17 @@ namespace WCF
                 var data_par = dat.ToObject<ResultResponse>();
                 if (data_par.status)
                 {
-                    DateTime dateban = DateTime.ParseExact(data_par.data, "yyyy-MM-dd HH:mm:ss", null, System.Globalization.DateTimeStyles.AssumeUniversal);
-                    DateTime time = TimeZoneInfo.ConvertTime(dateban, TimeZoneInfo.Local);
+                    DateTime date_utc = DateTime.ParseExact(data_par.data, "yyyy-MM-dd HH:mm:ss", null, System.Globalization.DateTimeStyles.AssumeUniversal);
+                    DateTime time = TimeZoneInfo.ConvertTime(date_utc, TimeZoneInfo.Local);
                     result = time.ToString("dd MMMM HH:mm");
                 }
                 return result;
             }
             return result;
         }
-        public static async Task<string> Testconnect_data(string apdess)
+        public static async Task<string> Testconnect_data(string adress)
         {
-            Wcf.adress = apdess;
+            Wcf.adress = adress;
             var responseAnswer = await Wcf.Test_Connect();
             if (responseAnswer.code == HttpStatusCode.OK)
             {
@@ -1284,11 +1284,11 @@ namespace WCF
                     {
                         if (!string.IsNullOrEmpty((string)data_par["result"]))
                         {
-                            var s = (string)data_par["result"];
-                            string[] d = s.Split(',');
-                            foreach (var f in d)
+                            var list = (string)data_par["result"];
+                            string[] items = list.Split(',');
+                            foreach (var item in items)
                             {
-                                result.Add(f);
+                                result.Add(item);
                             }
                         }
                     }
@@ -1363,11 +1363,11 @@ namespace WCF
                     {
                         if (!string.IsNullOrEmpty((string)data_par["result"]))
                         {
-                            var s = (string)data_par["result"];
-                            string[] d = s.Split(',');
-                            foreach (var f in d)
+                            var list = (string)data_par["result"];
+                            string[] items = list.Split(',');
+                            foreach (var item in items)
                             {
-                                result.Add(f);
+                                result.Add(item);
                             }
                         }
                     }
@@ -1433,15 +1433,15 @@ namespace WCF
             {
                 var responseAnswer = await Task.Factory.StartNew(async () => await Wcf.Get_socialclub_key(await aes.Encrypt(login_social), await aes.Encrypt(ConnectSettings.user.Id))).Unwrap().ConfigureAwait(false);
                 var dat = await Utility.JsonParser(responseAnswer.result);
-                var result_json = dat.ToObject<ResultResponse>();
+                var data_par = dat.ToObject<ResultResponse>();
 
-                if (result_json.status)
+                if (data_par.status)
                 {
-                    return result_json.data;
+                    return data_par.data;
                 }
                 else
                 {
-                    await AddLog.InsertAsync(result_json.error, "Get_socialclub_key");
+                    await AddLog.InsertAsync(data_par.error, "Get_socialclub_key");
                     return "";
                 }
             }
@@ -1458,15 +1458,15 @@ namespace WCF
                 var responseAnswer = await Task.Factory.StartNew(async () => await Wcf.Remove_socialclub_key(await aes.Encrypt(login_social), await aes.Encrypt(ConnectSettings.user.Id))).Unwrap().ConfigureAwait(false);
 
                 var dat = await Utility.JsonParser(responseAnswer.result);
-                var result_json = dat.ToObject<ResultResponse>();
+                var data_par = dat.ToObject<ResultResponse>();
 
-                if (result_json.status)
+                if (data_par.status)
                 {
                     return true;
                 }
                 else
                 {
-                    await AddLog.InsertAsync(result_json.error, "Remove_socialclub_key");
+                    await AddLog.InsertAsync(data_par.error, "Remove_socialclub_key");
                     return false;
                 }
             }
