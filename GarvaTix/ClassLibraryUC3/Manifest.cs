@@ -446,7 +446,7 @@ namespace ClassLibraryUC3
             //1.0.4.0-7$1.9.1.1-7$30.0.1.0-42$0.8.1-1
             ver_str = ver_str.Replace('-', '.');
             var match_ver = System.Text.RegularExpressions.Regex.Matches(ver_str,
-              @"[0-9]|[.]").Cast<System.Text.RegularExpressions.Match>()
+              @"[0-9]|[.]")
               .Select(m => m.Value).ToArray();
             bool digit_found = false;
             bool dot_pending = false;

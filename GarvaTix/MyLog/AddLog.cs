@@ -23,7 +23,7 @@ namespace MyLog
         {
             try
             {
-                string currentDate = (System.DateTime.Now).ToString();
+                string currentDate = DateTime.Now.ToString();
                 string name = Process.GetCurrentProcess().ProcessName;
                 message = currentDate + ": " + name + "->" + memberName + " " + message + " \n\r";
                 string path_dir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "logs");

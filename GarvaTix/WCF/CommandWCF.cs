@@ -29,10 +29,8 @@ namespace WCF
         /// <returns></returns>
         public static async Task<bool> Testconnect(string adress)
         {
-            bool result = false;
             Wcf.adress = adress;
             await AddLog.InsertAsync($"Connect:{adress}", "Testconnect");
-            Dictionary<string, Test_Connect> result_servers = new Dictionary<string, Test_Connect>();
             ResponseAnswer resAnswer = await Wcf.Test_Connect();
 
             if (resAnswer != null)
@@ -445,7 +443,6 @@ namespace WCF
 
         public static async Task<Account> DecryptAccaut(Account accaunt)
         {
-            accaunt.id_steamlogin = accaunt.id_steamlogin;
             accaunt.id_encrypt = accaunt.id_steamlogin;
             accaunt.steamlogin = await aes.Decrypt(accaunt.steamlogin);
             accaunt.steampass = await aes.Decrypt(accaunt.steampass);
@@ -466,8 +463,7 @@ namespace WCF
 
         public static async Task<string> DecryptString(string text)
         {
-            var result = await aes.Decrypt(text);
-            return result;
+            return await aes.Decrypt(text);
         }
 
         public static async Task<GameLaunch> ExeList(string idgame)
@@ -525,8 +521,7 @@ namespace WCF
             try
             {
                 Random rnd = new Random();
-                int t1 = rnd.Next(0, 1000);
-                await Task.Delay(t1).ConfigureAwait(false);
+                await Task.Delay(rnd.Next(0, 1000)).ConfigureAwait(false);
                 if (!run_close && ConnectSettings.user != null && ConnectSettings.user.garvatix_connect)
                 {
                     run_close = true;
@@ -666,8 +661,7 @@ namespace WCF
                     var result_task = await Task.Factory.StartNew(async () => await Wcf.Nolicence(idgame, await aes.Encrypt(ConnectSettings.user.Id))).Unwrap().ConfigureAwait(false);
                     if (result_task.code == HttpStatusCode.OK)
                     {
-                        var dat = await Utility.JsonParser(result_task.result, typeof(BaseResponse));
-                        BaseResponse data_par = (BaseResponse)dat;
+                        BaseResponse data_par = (BaseResponse)await Utility.JsonParser(result_task.result, typeof(BaseResponse));
 
                         if (!data_par.status)
                         {
@@ -808,7 +802,7 @@ namespace WCF
         {
             try
             {
-                await AddLog.InsertAsync($"no_mobile={no_mobile.ToString()}", "GetMail");
+                await AddLog.InsertAsync($"no_mobile={no_mobile}", "GetMail");
                 var result_ans = await Task.Factory.StartNew(async () => await Wcf.GetMail(delete, secondary, no_mobile, await aes.Encrypt(ConnectSettings.user.Id))).Unwrap().ConfigureAwait(false);
                 if (result_ans.code == HttpStatusCode.OK)
                 {
@@ -1169,8 +1163,8 @@ namespace WCF
                         result = (bool)data_par["status"];
                         if (result)
                         {
-                            alltime = (float)(float)data_par["alltime"];
-                            if (result && alltime < best_time)
+                            alltime = (float)data_par["alltime"];
+                            if (alltime < best_time)
                             {
                                 best_time = alltime;
                                 result_server = i;
