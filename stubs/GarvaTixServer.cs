@@ -70,11 +70,11 @@ namespace GarvaTixStandIn
                     var ctx = await listener.GetContextAsync();
                     try
                     {
-                        Answer(ctx, 200, Handle(ctx));
+                        Answer(ctx, HttpStatusCode.OK, Handle(ctx));
                     }
                     catch (Exception e)
                     {
-                        Answer(ctx, 500, e.Message);
+                        Answer(ctx, HttpStatusCode.InternalServerError, e.Message);
                     }
                 }
             });
@@ -83,10 +83,10 @@ namespace GarvaTixStandIn
 
         public void Stop() => listener.Close();
 
-        static void Answer(HttpListenerContext ctx, int code, string body)
+        static void Answer(HttpListenerContext ctx, HttpStatusCode code, string body)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(body);
-            ctx.Response.StatusCode = code;
+            ctx.Response.StatusCode = (int)code;
             ctx.Response.OutputStream.Write(bytes);
             ctx.Response.Close();
         }
@@ -99,9 +99,9 @@ namespace GarvaTixStandIn
 
         JToken Account(int id) => List("accounts").FirstOrDefault(a => (int)a["id"] == id);
 
-        bool TakenByOther(JToken acc, Session s) => Sessions.Values.Any(o => o != s && o.account == (int)acc["id"]);
+        bool TakenByOther(JToken acc, Session session) => Sessions.Values.Any(o => o != session && o.account == (int)acc["id"]);
 
-        IEnumerable<JToken> Free(string idgame, Session s) => List("accounts").Where(a => (string)a["idgame"] == idgame && !TakenByOther(a, s));
+        IEnumerable<JToken> Free(string idgame, Session session) => List("accounts").Where(a => (string)a["idgame"] == idgame && !TakenByOther(a, session));
 
         string Handle(HttpListenerContext ctx)
         {
@@ -109,34 +109,34 @@ namespace GarvaTixStandIn
             string path = ctx.Request.Url.AbsolutePath.Trim('/');
             Calls.Add(path);
             string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-            var f = body.Split('&', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('='))
+            var fields = body.Split('&', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('='))
                 .ToDictionary(p => WebUtility.UrlDecode(p[0]), p => WebUtility.UrlDecode(p[1]));
             string sid = ctx.Request.Cookies["GTSESSID"]?.Value;
-            Sessions.TryGetValue(sid ?? "", out Session s);
+            Sessions.TryGetValue(sid ?? "", out Session session);
 
-            string E(string text)
+            string Encrypt(string text)
             {
                 using Aes aes = Aes.Create();
-                aes.Key = s.key;
-                return Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(text), s.iv));
+                aes.Key = session.key;
+                return Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(text), session.iv));
             }
-            string Dec(string text)
+            string Decrypt(string text)
             {
                 using Aes aes = Aes.Create();
-                aes.Key = s.key;
-                return Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(text), s.iv));
+                aes.Key = session.key;
+                return Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(text), session.iv));
             }
-            string D(string name) => Dec(f[name]);
-            string EJ(object o) => E(Json(o));
-            JToken User() => List("users").First(u => (string)u["id"] == D("id"));
-            object Out(JToken a) => new
+            string DecryptField(string name) => Decrypt(fields[name]);
+            string EncryptJson(object o) => Encrypt(Json(o));
+            JToken User() => List("users").First(u => (string)u["id"] == DecryptField("id"));
+            object EncryptedAccount(JToken a) => new
             {
-                result = 1, status = true, id = (int)a["id"], id_steamlogin = E((string)a["id"]),
-                steamlogin = E((string)a["steamlogin"]), steampass = E((string)a["steampass"]),
-                owner = E((string)a["owner"]), api_steam_id = E((string)a["api_steam_id"]), name_acc = E((string)a["name_acc"]),
+                result = 1, status = true, id = (int)a["id"], id_steamlogin = Encrypt((string)a["id"]),
+                steamlogin = Encrypt((string)a["steamlogin"]), steampass = Encrypt((string)a["steampass"]),
+                owner = Encrypt((string)a["owner"]), api_steam_id = Encrypt((string)a["api_steam_id"]), name_acc = Encrypt((string)a["name_acc"]),
             };
             object Games() => new { status = true, gameList = List("games").Select(g => new { idgame = g["idgame"], version = g["version"] }) };
-            string Names(string list) => Json(new { status = true, result = string.Join(",", List(list).Take(int.Parse(D("count")))) });
+            string Names(string list) => Json(new { status = true, result = string.Join(",", List(list).Take(int.Parse(DecryptField("count")))) });
 
             switch (path)
             {
@@ -146,61 +146,61 @@ namespace GarvaTixStandIn
                     return string.Join("<br>", List("servers"));
                 case "Key_exchange":
                     byte[] Unwrap(string b64) => rsa.Decrypt(Convert.FromBase64String(b64.Replace('-', '+').Replace('_', '/').PadRight((b64.Length + 3) / 4 * 4, '=')), RSAEncryptionPadding.Pkcs1);
-                    s = new Session { key = Unwrap(f["key"]), iv = Unwrap(f["iv"]) };
+                    session = new Session { key = Unwrap(fields["key"]), iv = Unwrap(fields["iv"]) };
                     sid = Guid.NewGuid().ToString("N");
-                    Sessions[sid] = s;
+                    Sessions[sid] = session;
                     ctx.Response.SetCookie(new Cookie("GTSESSID", sid, "/"));
-                    return Json(new { AESMessage = E("AES OK"), recommendedServer = (string)Data["recommendedServer"] ?? "" });
+                    return Json(new { AESMessage = Encrypt("AES OK"), recommendedServer = (string)Data["recommendedServer"] ?? "" });
             }
-            if (s == null)
+            if (session == null)
                 return Json(new { status = false, error = "No SESSION key" });
 
             JToken acc, game;
             switch (path)
             {
                 case "Ath2":
-                    var login = JObject.Parse(D("data"));
+                    var login = JObject.Parse(DecryptField("data"));
                     var user = List("users").FirstOrDefault(u => (string)u["login"] == (string)login["login"]);
                     if (user == null || (string)user["password"] != (string)login["password"])
-                        return EJ(new { status = false, result = false, error = "Неверный логин или пароль" });
-                    return EJ(new { status = true, result = true, id_user = (string)user["id"], ver = user["ver"], confirmation = user["confirmation"], rkey = user["rkey"] });
+                        return EncryptJson(new { status = false, result = false, error = "Неверный логин или пароль" });
+                    return EncryptJson(new { status = true, result = true, id_user = (string)user["id"], ver = user["ver"], confirmation = user["confirmation"], rkey = user["rkey"] });
                 case "ClossConnect":
                     Sessions.Remove(sid);
                     return Json(new { status = 1 });
                 case "GetOverplus":
-                    acc = Free(f["idgame"], s).FirstOrDefault();
-                    return acc == null ? Json(new { result = 0, status = true }) : Json(Out(acc));
+                    acc = Free(fields["idgame"], session).FirstOrDefault();
+                    return acc == null ? Json(new { result = 0, status = true }) : Json(EncryptedAccount(acc));
                 case "Only_my_acc":
-                    acc = Free(D("idgame"), s).FirstOrDefault();
+                    acc = Free(DecryptField("idgame"), session).FirstOrDefault();
                     if (acc == null)
                         return Json(new { status = true, result = false, error = "Нет свободных аккаунтов" });
-                    return Json(new { status = true, result = true, Account = new { id_encrypt = E((string)acc["id"]), steamlogin = E((string)acc["steamlogin"]), steampass = E((string)acc["steampass"]) } });
+                    return Json(new { status = true, result = true, Account = new { id_encrypt = Encrypt((string)acc["id"]), steamlogin = Encrypt((string)acc["steamlogin"]), steampass = Encrypt((string)acc["steampass"]) } });
                 case "Coll_ac_free2":
-                    game = Game(D("idgame"));
+                    game = Game(DecryptField("idgame"));
                     if (game == null)
-                        return EJ(new { status = false, error = "Нет такой игры" });
-                    return EJ(new { status = true, game_real = game["real"], tables = Free((string)game["real"], s).Select(Out) });
+                        return EncryptJson(new { status = false, error = "Нет такой игры" });
+                    return EncryptJson(new { status = true, game_real = game["real"], tables = Free((string)game["real"], session).Select(EncryptedAccount) });
                 case "SearchAccount":
-                    string idgame = D("idgame"), search = D("search");
-                    return EJ(new { status = true, tables = List("accounts").Where(a => (string)a["idgame"] == idgame && ((string)a["steamlogin"]).Contains(search)).Select(Out) });
+                    string idgame = DecryptField("idgame"), search = DecryptField("search");
+                    return EncryptJson(new { status = true, tables = List("accounts").Where(a => (string)a["idgame"] == idgame && ((string)a["steamlogin"]).Contains(search)).Select(EncryptedAccount) });
                 case "AccountSecondary":
-                    string platform = D("platform");
-                    acc = List("accounts").FirstOrDefault(a => (string)a["platform"] == platform && !TakenByOther(a, s));
+                    string platform = DecryptField("platform");
+                    acc = List("accounts").FirstOrDefault(a => (string)a["platform"] == platform && !TakenByOther(a, session));
                     if (acc == null)
-                        return Json(new { status = false, error = "Нет аккаунта", steamlogin = E(""), steampass = E(""), name_acc = E("") });
-                    return Json(Out(acc));
+                        return Json(new { status = false, error = "Нет аккаунта", steamlogin = Encrypt(""), steampass = Encrypt(""), name_acc = Encrypt("") });
+                    return Json(EncryptedAccount(acc));
                 case "Accaunt_check":
-                    acc = Account(int.Parse(D("steamlogin_id")));
-                    return Json(new { status = true, result = TakenByOther(acc, s) ? 0 : 1 });
+                    acc = Account(int.Parse(DecryptField("steamlogin_id")));
+                    return Json(new { status = true, result = TakenByOther(acc, session) ? 0 : 1 });
                 case "Accaunt_check_ip":
-                    acc = Account(int.Parse(D("id_acc")));
-                    if (acc == null || TakenByOther(acc, s))
-                        return EJ(new { status = true, result = false, error = "Этот аккаунт уже занят." });
-                    s.account = (int)acc["id"];
-                    s.log = ++lastLog;
-                    return EJ(new
+                    acc = Account(int.Parse(DecryptField("id_acc")));
+                    if (acc == null || TakenByOther(acc, session))
+                        return EncryptJson(new { status = true, result = false, error = "Этот аккаунт уже занят." });
+                    session.account = (int)acc["id"];
+                    session.log = ++lastLog;
+                    return EncryptJson(new
                     {
-                        status = true, result = true, id_insert_log = s.log.ToString(),
+                        status = true, result = true, id_insert_log = session.log.ToString(),
                         Account = new { id_steamlogin = acc["id"], steamlogin = acc["steamlogin"], steampass = acc["steampass"], owner = acc["owner"], cibercafe = acc["cibercafe"], api_steam_id = acc["api_steam_id"], pin = acc["pin"], features = new { rtb = 0, twostep = false } },
                     });
                 case "Gamelist":
@@ -208,19 +208,19 @@ namespace GarvaTixStandIn
                     return Json(Games());
                 case "Gamelist2":
                 case "Gamelist3":
-                    return EJ(Games());
+                    return EncryptJson(Games());
                 case "Exelist":
-                    game = Game(f["idgame"]);
-                    return EJ(new { idgame = f["idgame"], version = game?["version"] });
+                    game = Game(fields["idgame"]);
+                    return EncryptJson(new { idgame = fields["idgame"], version = game?["version"] });
                 case "SetNewVersion":
-                    Game(f["id_game"])["version"] = f["new_ver"];
+                    Game(fields["id_game"])["version"] = fields["new_ver"];
                     return Json(new { status = true });
                 case "GetFirstFreeGame":
-                    game = Game(D("idgame"));
+                    game = Game(DecryptField("idgame"));
                     return Json(new { status = game != null, data = game?["free"], error = game == null ? "Нет такой игры" : "" });
                 case "GetMail":
                 case "GetPubgCod":
-                    acc = Account(s.account);
+                    acc = Account(session.account);
                     if (acc == null)
                         return Json(new { status = true, imap_error = true, error = "No account id" });
                     if ((string)acc["code"] == "")
@@ -228,10 +228,10 @@ namespace GarvaTixStandIn
                     return Json(new { status = true, imap_error = false, mails = acc["code"] });
                 case "GetQrSignature":
                     using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes((string)Data["qr_key"])))
-                        return EJ(new { status = true, signature = Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes($"{D("clientId")}:{D("version")}:{D("steamId")}"))) });
+                        return EncryptJson(new { status = true, signature = Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes($"{DecryptField("clientId")}:{DecryptField("version")}:{DecryptField("steamId")}"))) });
                 case "Get_socialclub_key":
                 case "Remove_socialclub_key":
-                    string social = D("login_social");
+                    string social = DecryptField("login_social");
                     acc = List("accounts").FirstOrDefault(a => (string)a["steamlogin"] == social);
                     if (acc == null || (string)acc["socialclub"] == "")
                         return Json(new { status = false, error = "Нет ключа Social Club" });
@@ -241,16 +241,16 @@ namespace GarvaTixStandIn
                     return Json(new { status = true, data = key });
                 case "Timelost":
                     // billing: always unpaid
-                    return Json(new { status = true, notime = 1, bilingtime = 0, login_user = E((string)User()["login"]) });
+                    return Json(new { status = true, notime = 1, bilingtime = 0, login_user = Encrypt((string)User()["login"]) });
                 case "GetIgnorProcess":
                     return Names("ignor_process");
                 case "GetIgnorFiles":
                     return Names("ignor_files");
                 case "IsNeedRescanInventory":
-                    return Json(new { status = true, result = !inventory.ContainsKey(f["apiSteamId"]) });
+                    return Json(new { status = true, result = !inventory.ContainsKey(fields["apiSteamId"]) });
                 case "AddInventoryItems":
-                    var items = JArray.Parse(f["inventoryJson"]);
-                    inventory[f["apiSteamId"]] = items;
+                    var items = JArray.Parse(fields["inventoryJson"]);
+                    inventory[fields["apiSteamId"]] = items;
                     return Json(new { status = true, add_inventory = items.Count, drop_rank = 0 });
                 case "AddMacId":
                 case "AddClaim":
@@ -266,7 +266,7 @@ namespace GarvaTixStandIn
                 case "SendProcess":
                 case "SendFiles":
                 case "DoubleAuthorization":
-                    Kept.Add((path, f.ToDictionary(p => p.Key, p => { try { return Dec(p.Value); } catch { return p.Value; } })));
+                    Kept.Add((path, fields.ToDictionary(p => p.Key, p => { try { return Decrypt(p.Value); } catch { return p.Value; } })));
                     return path.StartsWith("Add") ? Json(new { status = 1 }) : Json(new { status = true });
             }
             throw new Exception($"No such path: {path}");
