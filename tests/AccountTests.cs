@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GarvaTix.Tests
 {
-    // JOBS 5-7 and 11: this machine, accounts, the account session, the time left
+    // This machine, accounts, the account session, the time left
     [Collection("server")]
     public class AccountTests : ServerTest
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GarvaTix.Tests
 {
-    // JOBS 9 and 10: codes and reports
+    // Codes and reports
     [Collection("server")]
     public class CodeTests : ServerTest
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GarvaTix.Tests
 {
-    // JOBS 1-4 and 14: the server, its list, signing in, fail-over, closing
+    // The server, its list, signing in, fail-over, closing
     [Collection("server")]
     public class ConnectionTests : ServerTest
     {

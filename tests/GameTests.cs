@@ -3,7 +3,7 @@ using Xunit;
 
 namespace GarvaTix.Tests
 {
-    // JOBS 8, 12 and 13: games, inventory, process and file watch
+    // Games, inventory, process and file watch
     [Collection("server")]
     public class GameTests : ServerTest
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GarvaTix.Tests
 {
-    // JOBS 15 и 16: части, которым сервер не нужен
+    // Части, которым сервер не нужен
     public class PartsTests
     {
         [Fact]
